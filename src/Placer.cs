@@ -17,7 +17,7 @@ public class Placer : MonoBehaviour
         for(int x = -2; x <= 2; x++) {
             for(int y = -2; y <= 2; y++) {
                 for(int z = -2; z <= 2; z++) {
-                    this.chunkManager.PlaceBlock(new Vector3Int(x, y, z), 11);  // BlockTypes.GRASS
+                    this.chunkManager.PlaceBlock(new Vector3Int(x, y, z), 11, null, true, null, null);  // BlockTypes.GRASS
                 }
             }
         }

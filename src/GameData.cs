@@ -1,0 +1,7 @@
+/// <summary>
+/// State that outlives scene loads.
+/// </summary>
+public static class GameData
+{
+    public static int score;
+}
