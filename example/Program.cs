@@ -138,7 +138,7 @@ public static class Scenes
     {
         var line = new List<string> { $"{StandIn.scene} t={Time.time:0.00}" };
         List<string> sounds = StandIn.TakeSounds();
-        if (sounds.Count > 0) line.Add("sounds " + string.Join(" ", sounds));
+        if (sounds.Count > 0) line.Add("sounds " + string.Join(" ", sounds.GroupBy(s => s).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key)));
         var chunkManager = Object.FindObjectOfType<ChunkManager>();
         if (StandIn.scene != "Game" || chunkManager == null)
         {

@@ -137,9 +137,7 @@ public class Inventory : MonoBehaviour
     }
 
     public void GotFruit() {
-        // Random.Range with ints excludes the max, so the results are 0 to 7 and case 8 is not
-        // reached.
-        switch(Random.Range(0, 8)) {
+        switch(Random.Range(0, 9)) {
             case 0:
                 AddSeed(SeedStruct.startingIsland());
                 break;

@@ -15,11 +15,7 @@ public class GameTests
             for (int y = -2; y <= 2; y++)
                 for (int z = -2; z <= 2; z++)
                     Assert.Equal(11, chunkManager.GetBlock(new Vector3Int(x, y, z)));
-        int grass = 0;
-        foreach (Chunk chunk in chunkManager.chunks.Values)
-            foreach (Chunk.VoxelData voxel in chunk.voxels)
-                if (voxel.type == 11) grass++;
-        Assert.Equal(125, grass);
+        Assert.Equal(125, Play.Count(chunkManager, 11));
         var (seed, count) = Assert.Single(Object.FindObjectOfType<Inventory>().inventory);
         Assert.Equal("starting island", seed.seed_id);
         Assert.Equal(3, count);
