@@ -195,8 +195,8 @@ namespace UnityEngine
             Vector3 start = transform.position, position = start;
             float reach = radius + skinWidth;
             var (bottom, top) = Axis(start);
-            Vector3 margin = Vector3.one * (reach + motion.magnitude);
-            List<Collider> near = Physics.Near(Vector3.Min(bottom, top + motion) - margin, Vector3.Max(top, bottom + motion) + margin, Physics.CollisionMask(gameObject.layer))
+            Vector3 margin = Vector3.one * reach;
+            List<Collider> near = Physics.Near(Vector3.Min(bottom, bottom + motion) - margin, Vector3.Max(top, top + motion) + margin, Physics.CollisionMask(gameObject.layer))
                 .Where(c => c != this).ToList();
             var hits = new List<Collider>();
             isGrounded = false;
