@@ -79,8 +79,8 @@ public class SeedTests
         Assert.Empty(Object.FindObjectOfType<Control>().growManagers);
     }
 
-    // Plants the seed, as BlockDoneGrowing does, on a block of the given type, and grows it out.
-    static (int grown, float firstWipe) GrowOn(int soil, SeedStruct seed)
+    // Plants the seed, as BlockDoneGrowing does, on a block of the given type at (0, 3, 8), and grows it out.
+    static (ChunkManager world, float firstWipe) GrowOn(int soil, SeedStruct seed)
     {
         ChunkManager chunkManager = Play.Game();
         var at = new Vector3Int(0, 3, 8);
@@ -92,9 +92,10 @@ public class SeedTests
         Play.Frames(2);
         float firstWipe = chunkManager.activeTempBlocks.Values.First().renderers[0].material.GetFloat("_WipeProgress");
         Play.Frames(250);
-        return (Play.Count(chunkManager, 6), firstWipe);
+        return (chunkManager, firstWipe);
     }
 
+    // Grows straight up, one block of type 6 at a time.
     static SeedStruct Column(string id, int amount) => new SeedStruct
     {
         seed_id = id,
@@ -111,14 +112,28 @@ public class SeedTests
     [Fact]
     public void FertileSoilDoublesSpeedAndAmountButForUnboundedAndTreeTrunkSeeds()
     {
-        var (onGrass, grassWipe) = GrowOn(11, Column("column", 3));
-        var (onSoil, soilWipe) = GrowOn(GrowManager.FERTILE_SOIL, Column("column", 3));
-        Assert.Equal(3, onGrass);
-        Assert.Equal(6, onSoil);
+        var (grass, grassWipe) = GrowOn(11, Column("column", 3));
+        var (soil, soilWipe) = GrowOn(GrowManager.FERTILE_SOIL, Column("column", 3));
+        Assert.Equal(3, Play.Count(grass, 6));
+        Assert.Equal(6, Play.Count(soil, 6));
         Assert.Equal(2 * grassWipe, soilWipe, 3);
 
-        Assert.Equal(3, GrowOn(GrowManager.FERTILE_SOIL, Column("tree trunk", 3)).grown);
-        Assert.True(GrowOn(GrowManager.FERTILE_SOIL, Column("column", int.MaxValue)).grown > 6);
+        Assert.Equal(3, Play.Count(GrowOn(GrowManager.FERTILE_SOIL, Column("tree trunk", 3)).world, 6));
+        Assert.True(Play.Count(GrowOn(GrowManager.FERTILE_SOIL, Column("column", int.MaxValue)).world, 6) > 6);
+    }
+
+    [Fact]
+    public void AutoSpawnStartsTheNextSeedAtItsBlockCount()
+    {
+        SeedStruct column = Column("column", 3), branch = Column("branch", 1);
+        branch.dir_priority = new List<int> { 0 };
+        branch.sequence = new List<int> { 5 };
+        column.auto_spawn[2] = branch;
+
+        ChunkManager world = GrowOn(11, column).world;
+        Assert.Equal(5, world.GetBlock(new Vector3Int(-1, 5, 8)));
+        Assert.Equal(1, Play.Count(world, 5));
+        Assert.Equal(3, Play.Count(world, 6));
     }
 
     [Fact]
