@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -53,12 +54,18 @@ static class Play
 
     static float Degrees(double y, double x) => (float)(Math.Atan2(y, x) * 180 / Math.PI);
 
-    public static int Count(ChunkManager chunkManager, int type)
+    // Where the blocks of the type lie, in all the chunks made so far.
+    public static List<Vector3Int> Find(ChunkManager chunkManager, int type)
     {
-        int count = 0;
-        foreach (Chunk chunk in chunkManager.chunks.Values)
-            foreach (Chunk.VoxelData voxel in chunk.voxels)
-                if (voxel.type == type) count++;
-        return count;
+        var found = new List<Vector3Int>();
+        foreach (var (coord, chunk) in chunkManager.chunks)
+            for (int i = 0; i < 4096; i++)
+            {
+                var at = new Vector3Int(i / 256, i / 16 % 16, i % 16);
+                if (chunk.GetVoxel(at) == type) found.Add(chunkManager.GetGlobalPosition(at, coord));
+            }
+        return found;
     }
+
+    public static int Count(ChunkManager chunkManager, int type) => Find(chunkManager, type).Count;
 }

@@ -157,17 +157,14 @@ public class WorldTests
         Assert.Equal(5, vines.Cast<Transform>().Count(t => t.name == "Quad"));
         Assert.Null(vines.Find("Player Collider"));
 
-        Chunk.VoxelData[] points = chunkManager.chunks.Values.SelectMany(c => c.voxels.Cast<Chunk.VoxelData>()).Where(v => v.type == ChunkManager.POINTS).ToArray();
+        var points = Play.Find(chunkManager, ChunkManager.POINTS);
         Assert.NotEmpty(points);
-        foreach (var (coord, c) in chunkManager.chunks)
-            for (int x = 0; x < 16; x++) for (int y = 0; y < 16; y++) for (int z = 0; z < 16; z++)
-                    {
-                        var at = new Vector3Int(x, y, z);
-                        if (c.GetVoxel(at) != ChunkManager.POINTS) continue;
-                        Assert.True(Mathf.Abs(coord.x) + Mathf.Abs(coord.y) + Mathf.Abs(coord.z) > 3);
-                        Vector3Int global = chunkManager.GetGlobalPosition(at, coord);
-                        Assert.All(Object.FindObjectOfType<Mold>().directions, d => Assert.Equal(0, chunkManager.GetBlock(global + d)));
-                    }
+        foreach (Vector3Int point in points)
+        {
+            Vector3Int coord = chunkManager.GetChunkCoord(point);
+            Assert.True(Mathf.Abs(coord.x) + Mathf.Abs(coord.y) + Mathf.Abs(coord.z) > 3);
+            Assert.All(Object.FindObjectOfType<Mold>().directions, d => Assert.Equal(0, chunkManager.GetBlock(point + d)));
+        }
 
         FlightToggle();
         StandIn.SetAxis("Vertical", 1);
@@ -201,14 +198,13 @@ public class WorldTests
     {
         ChunkManager chunkManager = Play.Game();
         var inventory = Object.FindObjectOfType<Inventory>();
-        var (coord, chunk) = chunkManager.chunks.First(c => c.Value.voxels.Cast<Chunk.VoxelData>().Any(v => v.type == ChunkManager.POINTS));
-        var point = Enumerable.Range(0, 4096).Select(i => new Vector3Int(i / 256, i / 16 % 16, i % 16)).First(p => chunk.GetVoxel(p) == ChunkManager.POINTS);
+        Vector3Int point = Play.Find(chunkManager, ChunkManager.POINTS)[0];
         inventory.changeHearts(-1);
         StandIn.TakeSounds();
 
-        chunkManager.PlaceBlock(chunkManager.GetGlobalPosition(point, coord) + Vector3Int.up, 11, null, true, null, null);
+        chunkManager.PlaceBlock(point + Vector3Int.up, 11, null, true, null, null);
         Play.Frames(2);
-        Assert.True(chunk.GetVoxelData(point).isMold);
+        Assert.True(Object.FindObjectOfType<Mold>().GetVoxelData(point).isMold);
         Assert.Equal("1", inventory.scoreText.text);
         Assert.Equal("3", inventory.heartText.text);
         Assert.Contains("mold", StandIn.TakeSounds());
