@@ -68,6 +68,32 @@ public class WorldTests
     }
 
     [Fact]
+    public void ABlockFlushBesideThePlayerHoldsNoMoveAlongItAndSpikesHurtOnlyWhenWalkedInto()
+    {
+        ChunkManager chunkManager = Play.Game();
+        Transform player = chunkManager.player;
+        var hearts = Object.FindObjectOfType<Inventory>().heartText;
+        chunkManager.PlaceBlock(new Vector3Int(-1, 3, 0), 11, null, true, null, null);
+        chunkManager.PlaceBlock(new Vector3Int(0, 3, 1), 12, null, true, null, null);
+        Play.Frames(2);
+
+        Play.Press(KeyCode.Space);
+        Play.Frames(10);
+        Assert.True(player.position.y > 4.3f);
+        Play.Frames(90);
+        Assert.Equal(3.58f, player.position.y, 2);
+        Assert.Equal("3", hearts.text);
+
+        StandIn.SetAxis("Vertical", -1);
+        Play.Frames(6);
+        Assert.Equal(-0.75f, player.position.z, 2);
+        StandIn.SetAxis("Vertical", 1);
+        Play.Frames(12);
+        Assert.Equal(-0.08f, player.position.z, 2);
+        Assert.Equal("2", hearts.text);
+    }
+
+    [Fact]
     public void FreeFlightRisesAndSinksThroughTheBlocksAndTakesNoHarm()
     {
         ChunkManager chunkManager = Play.Game();

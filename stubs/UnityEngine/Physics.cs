@@ -187,8 +187,8 @@ namespace UnityEngine
         }
 
         // Moves up or down first, then sideways, and stops short of the colliders whose layers collide with
-        // its own; those it stops at are sent to OnControllerColliderHit. Colliders it already stands in
-        // do not hold it.
+        // its own and that the move runs into; those it stops at are sent to OnControllerColliderHit.
+        // Colliders it already stands in, or that going on would only graze, do not hold it.
         public void Move(Vector3 motion)
         {
             if (!enabled) return;
@@ -206,7 +206,7 @@ namespace UnityEngine
                 for (int s = 0; s < steps; s++)
                 {
                     Vector3 step = part / steps, from = position;
-                    var blocking = near.Where(c => !Touches(c, from, radius) && Touches(c, from + step, reach)).ToList();
+                    var blocking = near.Where(c => !Touches(c, from, radius) && Touches(c, from + step, reach) && Touches(c, from + step + part.normalized * reach, radius)).ToList();
                     if (blocking.Count == 0)
                     {
                         position += step;
