@@ -98,6 +98,7 @@ public class GrowManager : MonoBehaviour
             // Retries every frame until the bifurcation count is met, since a frame may place
             // fewer children when room is short.
             initial_list.AddRange(startGrowing(mySeedStruct.bifurcations - initial_list.Count, myGlobalPos, startingFace));
+            initialGrowing = initial_list.Count < mySeedStruct.bifurcations;
         }
     }
 

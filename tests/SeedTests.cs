@@ -79,6 +79,21 @@ public class SeedTests
         Assert.Empty(Object.FindObjectOfType<Control>().growManagers);
     }
 
+    [Fact]
+    public void ASeedGrowsItsFirstBlocksAndRollsItsFruitOnceAndNotEveryFrame()
+    {
+        ChunkManager chunkManager = Play.Game();
+        Object.FindObjectOfType<Inventory>().AddSeed(SeedStruct.vineSpire());
+        Play.Press(KeyCode.Alpha2);
+        Play.LookAt(new Vector3(2, 2.5f, 2));
+        Play.Click(0);
+
+        Play.Frames(120);
+        Assert.Equal(0, chunkManager.GetBlock(new Vector3Int(3, 2, 2)));
+        Assert.Equal(0, chunkManager.GetBlock(new Vector3Int(2, 2, 3)));
+        Assert.NotEqual(0, chunkManager.GetBlock(new Vector3Int(2, 4, 2)));
+    }
+
     // Plants the seed, as BlockDoneGrowing does, on a block of the given type at (0, 3, 8), and grows it out.
     static (ChunkManager world, float firstWipe) GrowOn(int soil, SeedStruct seed)
     {
