@@ -93,7 +93,7 @@ public class SceneTests
         Play.Frames(60);
         Assert.True(Camera.main.transform.position == planet.rotator.position);
         Assert.Equal(Math.Sin(90 * 2 / 60.0 * Math.PI / 180), planet.rotator.forward.x, 4);
-        Assert.True(Quaternion.identity.Equals(planet.setDist.localRotation));
+        Assert.True((planet.rotator.position - planet.setDist.position).normalized == planet.setDist.forward);
     }
 
     [Fact]
