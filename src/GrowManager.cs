@@ -180,11 +180,11 @@ public class GrowManager : MonoBehaviour
                 float rand = Random.value;
                 // Fruit types split 60% / 30% / 10%.
                 if(rand <= .6f) {
-                    fruit = 14;
+                    fruit = ChunkManager.FRUIT;
                 } else if (rand <= .9f) {
-                    fruit = 15;
+                    fruit = ChunkManager.MUTANT_FRUIT;
                 } else {
-                    fruit = 16;
+                    fruit = ChunkManager.SUPER_MUTANT_FRUIT;
                 }
 
                 float grow_speed = mySeedStruct.grow_speed + Random.Range(-mySeedStruct.grow_speed_variation, mySeedStruct.grow_speed_variation);

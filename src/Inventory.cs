@@ -170,8 +170,8 @@ public class Inventory : MonoBehaviour
 
     private void HandleNumberKeySelection() {
         for (int i = 1; i <= 9; i++) {
-            // Casting 48 + i gives Alpha1 through Alpha9.
-            if (Input.GetKeyDown((KeyCode)(48 + i))) { // KeyCode.Alpha1 = 49, Alpha2 = 50, etc.
+            // Alpha0 + i gives Alpha1 through Alpha9.
+            if (Input.GetKeyDown(KeyCode.Alpha0 + i)) {
                 selected = i - 1;
 
                 // Selecting past the end clamps to the last entry.

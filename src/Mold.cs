@@ -18,13 +18,13 @@ public class Mold : MonoBehaviour
     /// </summary>
     public int moldThreshold(int type) {
         switch(type) {
-            case 1:
+            case ChunkManager.OLD_AIR:
                 return 5;
             case 10:
                 return 1400;
-            case 2:
+            case ChunkManager.VINES:
                 return 15;
-            case 9:
+            case ChunkManager.MOVING_PLATFORM:
                 return 500;
             default:
                 return 1100;
@@ -43,8 +43,7 @@ public class Mold : MonoBehaviour
 
             Chunk.VoxelData nData = GetVoxelData(neighbor);
 
-            // BlockTypes.MOLDABLE
-            if(nData.type == 17) {
+            if(nData.type == ChunkManager.POINTS) {
                 nData.isMold = true;
                 this.chunkManager.PlaceMoldInQueue(neighbor);
                 this.chunkManager.PlaySoundAtPosition(starMoldSound, neighbor);
@@ -82,7 +81,7 @@ public class Mold : MonoBehaviour
 
             Chunk.VoxelData nData = GetVoxelData(neighbor);
             // Type 0 counts as empty and never takes mold.
-            if (nData.type != 0 && !nData.isMold) {
+            if (nData.type != ChunkManager.AIR && !nData.isMold) {
                 return true;
             }
         }
@@ -116,7 +115,7 @@ public class Mold : MonoBehaviour
 
                 Chunk.VoxelData neighborData = GetVoxelData(neighbor);
 
-                if (neighborData.isMold || neighborData.type == 0) {
+                if (neighborData.isMold || neighborData.type == ChunkManager.AIR) {
                     continue;
                 }
 

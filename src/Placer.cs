@@ -29,7 +29,7 @@ public class Placer : MonoBehaviour
         {
             yield return new WaitForSeconds(1.1f);
             // Stacks a block one higher every 1.1 s above y=5, with no end.
-            chunkManager.PlaceBlock(new Vector3Int(0, i + 5, 0), 2, Vector3Int.up, false, null, 1);
+            chunkManager.PlaceBlock(new Vector3Int(0, i + 5, 0), ChunkManager.VINES, Vector3Int.up, false, null, 1);
 
 
             i+= 1;
@@ -38,11 +38,11 @@ public class Placer : MonoBehaviour
 
     public IEnumerator delay() {
         // Placed twice at the same spot 0.1 s apart.
-        chunkManager.PlaceBlock(new Vector3Int(4, 4, 4), 2, Vector3Int.up, false, null, 1);  // BlockTypes.YELLOW
+        chunkManager.PlaceBlock(new Vector3Int(4, 4, 4), ChunkManager.VINES, Vector3Int.up, false, null, 1);
 
         yield return new WaitForSeconds(.1f);
 
-        chunkManager.PlaceBlock(new Vector3Int(4, 4, 4), 2, Vector3Int.up, false, null, 1);  // BlockTypes.YELLOW
+        chunkManager.PlaceBlock(new Vector3Int(4, 4, 4), ChunkManager.VINES, Vector3Int.up, false, null, 1);
 
         int k = 0;
 
@@ -50,7 +50,7 @@ public class Placer : MonoBehaviour
         for(int i = 0; i < 3; i++) {
             for(int j = 0; j < 3; j++) {
                 for(int l = 0; l < 3; l++) {
-                    chunkManager.PlaceBlock(new Vector3Int(i, j, l), 2, Vector3Int.up, false, null, 1);  // BlockTypes.YELLOW
+                    chunkManager.PlaceBlock(new Vector3Int(i, j, l), ChunkManager.VINES, Vector3Int.up, false, null, 1);
                 }
             }
         }
@@ -82,7 +82,7 @@ public class Placer : MonoBehaviour
             chunkManager.PlaceBlock(new Vector3Int(
                 (int) player.position.x + Random.Range(-15, 15), 
                 (int) player.position.y + Random.Range(-15, 15), 
-                (int) player.position.z + Random.Range(-15, 15)), 2, Vector3Int.up, false, null, 1);
+                (int) player.position.z + Random.Range(-15, 15)), ChunkManager.VINES, Vector3Int.up, false, null, 1);
 
         }
 
