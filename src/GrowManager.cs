@@ -133,18 +133,18 @@ public class GrowManager : MonoBehaviour
         print("room left: " + roomLeft);
         while(i < Mathf.Min(roomLeft, bifur, mySeedStruct.grow_amount - amount_grown))
         {
-            Vector3Int? coordToGrow = this.getOpenPriority(coord, addedPriority);
-            print("prior " + coordToGrow);
+            Vector3Int? priorityDir = this.getOpenPriority(coord, addedPriority);
+            print("prior " + priorityDir);
             Vector3Int? randomDir = this.getOpenRandomDir(coord);
             // Priority direction wins; the random direction is the fallback when no priority side
             // is open.
-            Vector3Int dir = coordToGrow ?? randomDir.Value;
+            Vector3Int dir = priorityDir ?? randomDir.Value;
 
-            int chunk;
+            int blockType;
             if (mySeedStruct.sequence.Count == 0) {
-                chunk = -1;
+                blockType = -1;
             } else {
-                chunk = mySeedStruct.sequence[sequenceIndex];
+                blockType = mySeedStruct.sequence[sequenceIndex];
                 sequenceIndex += 1;
                 if (sequenceIndex >= mySeedStruct.sequence.Count) {
                     sequenceIndex = 0;
@@ -153,19 +153,19 @@ public class GrowManager : MonoBehaviour
 
             // A weighted block type overrides the sequence whenever GetRandomIndex returns
             // something other than -1.
-            int randomChunk = SeedStruct.GetRandomIndex(mySeedStruct.block_types, false);
-            if(randomChunk != -1) 
+            int randomBlockType = SeedStruct.GetRandomIndex(mySeedStruct.block_types, false);
+            if(randomBlockType != -1) 
             {
-                chunk = randomChunk;
+                blockType = randomBlockType;
             }
 
             float grow_speed = mySeedStruct.grow_speed + Random.Range(-mySeedStruct.grow_speed_variation, mySeedStruct.grow_speed_variation);
 
 
-            children.Add(chunkManager.PlaceBlock(coord + dir, chunk, dir, false, this, grow_speed));  
+            children.Add(chunkManager.PlaceBlock(coord + dir, blockType, dir, false, this, grow_speed));  
             i += 1;
             amount_grown += 1;
-            print("created " + chunk);
+            print("created " + blockType);
         }
 
         // determine fruit

@@ -127,8 +127,8 @@ public class PlayerFlyController : MonoBehaviour
                 return;
             } 
             
-            Vector3Int offset = new Vector3Int((int)(hit.transform.position.x),(int)(hit.transform.position.y),(int)(hit.transform.position.z)); // remove offset
-            chunkManager.RemoveBlock(offset);
+            Vector3Int blockPos = new Vector3Int((int)(hit.transform.position.x),(int)(hit.transform.position.y),(int)(hit.transform.position.z)); // position of the block to remove
+            chunkManager.RemoveBlock(blockPos);
         }
     }
 
