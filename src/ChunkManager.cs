@@ -448,7 +448,7 @@ public class ChunkManager : MonoBehaviour
         if (createCollider && canBreakBlock(blockType))
         {
             // Add a BoxCollider to represent the cube
-            BoxCollider boxCollider = blockObject.AddComponent<BoxCollider>();
+            blockObject.AddComponent<BoxCollider>();
             blockObject.layer = control.destroyBlock;  // Set to whichever layer you want for block destruction
         }
 
@@ -460,7 +460,7 @@ public class ChunkManager : MonoBehaviour
             plCollider.transform.SetParent(blockObject.transform);
             plCollider.transform.localPosition = Vector3.zero;
             // Add a BoxCollider to represent the cube
-            BoxCollider coll = plCollider.AddComponent<BoxCollider>();
+            plCollider.AddComponent<BoxCollider>();
             plCollider.layer = control.playerSolid;  // Set to whichever layer you want for block destruction
 
             if (!control.player.freeMode)
@@ -638,19 +638,16 @@ public class ChunkManager : MonoBehaviour
             {
                 if (onlyBlockGroup)
                 {
-                    bool hasNeighbor = thisBlockType == chunks[neighborChunk].GetVoxel(neighborPos) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold;
-                    return hasNeighbor;
+                    return thisBlockType == chunks[neighborChunk].GetVoxel(neighborPos) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold;
                 }
                 else
                 {
-                    bool hasNeighbor = thisBlockType == chunks[neighborChunk].GetVoxel(neighborPos) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold || (!isBlockTypeSeeThrough(chunks[neighborChunk].GetVoxel(neighborPos)) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold);
-                    return hasNeighbor;
+                    return thisBlockType == chunks[neighborChunk].GetVoxel(neighborPos) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold || (!isBlockTypeSeeThrough(chunks[neighborChunk].GetVoxel(neighborPos)) && !chunks[neighborChunk].GetVoxelData(neighborPos).isMold);
                 }
             }
             else
             {
-                bool hasNeighbor = !isBlockTypeSeeThrough(chunks[neighborChunk].GetVoxel(neighborPos)) || chunks[neighborChunk].GetVoxelData(neighborPos).isMold;
-                return hasNeighbor;
+                return !isBlockTypeSeeThrough(chunks[neighborChunk].GetVoxel(neighborPos)) || chunks[neighborChunk].GetVoxelData(neighborPos).isMold;
             }
         }
 

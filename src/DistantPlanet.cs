@@ -37,7 +37,6 @@ public class DistantPlanet : MonoBehaviour
         rotator.Rotate(rotationSpeed * Time.deltaTime);
 
         //Rotates the distance planet to look towards the players camera
-        Quaternion lookAt = Quaternion.LookRotation(rotator.InverseTransformPoint(cameraPos.position) - setDist.localPosition, Vector3.up);
-        setDist.localRotation = lookAt;
+        setDist.localRotation = Quaternion.LookRotation(rotator.InverseTransformPoint(cameraPos.position) - setDist.localPosition, Vector3.up);
     }
 }

@@ -55,27 +55,19 @@ public class GrowManager : MonoBehaviour
         {
             List<GameObject> glyphs = new List<GameObject>();
 
-            GameObject go;
-
             // Six glyph quads, one per face, added in face order so the index matches the face
             // number passed in.
-            go = createGlyph(new Vector3(block.position.x - .5f, block.transform.position.y, block.transform.position.z), new Vector3(0, 90, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x - .5f, block.transform.position.y, block.transform.position.z), new Vector3(0, 90, 0), block));
             
-            go = createGlyph(new Vector3(block.position.x + .5f, block.transform.position.y, block.transform.position.z), new Vector3(0, -90, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x + .5f, block.transform.position.y, block.transform.position.z), new Vector3(0, -90, 0), block));
 
-            go = createGlyph(new Vector3(block.position.x, block.transform.position.y + .5f, block.transform.position.z), new Vector3(90, 0, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x, block.transform.position.y + .5f, block.transform.position.z), new Vector3(90, 0, 0), block));
 
-            go = createGlyph(new Vector3(block.position.x, block.transform.position.y - .5f, block.transform.position.z), new Vector3(-90, 0, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x, block.transform.position.y - .5f, block.transform.position.z), new Vector3(-90, 0, 0), block));
 
-            go = createGlyph(new Vector3(block.position.x, block.transform.position.y, block.transform.position.z + .5f), new Vector3(0, -180, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x, block.transform.position.y, block.transform.position.z + .5f), new Vector3(0, -180, 0), block));
 
-            go = createGlyph(new Vector3(block.position.x, block.transform.position.y, block.transform.position.z - .5f), new Vector3(0, 0, 0), block);
-            glyphs.Add(go);
+            glyphs.Add(createGlyph(new Vector3(block.position.x, block.transform.position.y, block.transform.position.z - .5f), new Vector3(0, 0, 0), block));
                     
 
             // Only the glyph on the starting face is enlarged to full size; the others stay at

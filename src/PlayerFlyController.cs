@@ -114,7 +114,7 @@ public class PlayerFlyController : MonoBehaviour
                 // The fifth character of the collider name, converted from a digit, gives the face
                 // index. Names shorter than five characters or with a non-digit there produce an
                 // invalid value.
-                manager.Init(newPos,(int)(hit.collider.name[4]-'0'),hit.transform.parent,inventory.GetSeed());
+                manager.Init(newPos,hit.collider.name[4]-'0',hit.transform.parent,inventory.GetSeed());
             }
 
         }

@@ -30,7 +30,7 @@ public class SeedStruct {
     /// Mutating them through the copy changes the original too.
     /// </summary>
     public static SeedStruct Copy(SeedStruct from) {
-        SeedStruct to = new SeedStruct{
+        return new SeedStruct{
             seed_id = from.seed_id,
             block_types = from.block_types,
             dir_to_grow = from.dir_to_grow,
@@ -46,7 +46,6 @@ public class SeedStruct {
             bifurcations = from.bifurcations,
             auto_spawn = from.auto_spawn
         };
-        return to;
     }
 
     public static SeedStruct startingIsland() {
