@@ -98,7 +98,7 @@ public class Inventory : MonoBehaviour
         // The scroll wheel is rate-limited to one step per half second; Q and E are not.
         if (Time.time - lastScrollTime > scrollCooldown)
         {
-            if(Input.GetAxis("Mouse ScrollWheel") < -0f) // backwards
+            if(Input.GetAxis("Mouse ScrollWheel") < 0f) // backwards
             {
                 // Adding Count before the modulo wraps index 0 back to the last entry instead of
                 // going negative.
